@@ -86,7 +86,7 @@ public class ConfigDownloader : MonoBehaviour
         {
             if (m_downloadProgress != 1)
             {
-                File.Delete(m_fullDestinationPath);
+                File.Delete(Path.Combine(m_fullDestinationPath, FileName));
             }
         }
         webClient.DownloadFileCompleted -= OnDownloadCompleted;
@@ -157,7 +157,7 @@ public class ConfigDownloader : MonoBehaviour
 
             if (m_fullDestinationPath != null && m_downloadProgress != 1)
             {
-                File.Delete(m_fullDestinationPath);
+                File.Delete(Path.Combine(m_fullDestinationPath, FileName));
             }
             m_isDownloading = false;
         }

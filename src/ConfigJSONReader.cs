@@ -184,7 +184,7 @@ public class ConfigJSONReader : MonoBehaviour
                 else
                 {
                     Debug.Log("Error: " + www.error);
-                    Directory.Delete(m_currentFullPath);
+                    Directory.Delete(_fullDestinationPath);
                     m_gettingErros = true;
                 }
             }

@@ -49,13 +49,13 @@ public class DetachChildStatus : MonoBehaviour
         int _index = -1;
         for (int i = 0; i < m_child.Count; i++)
         {
-            // Only the first m_disableChildID.Length children by index are switched; the array's
-            // values don't choose them. With 3 entries and 5 children, children 0–2 are switched.
+            // The children whose ids are listed in m_disableChildID are switched; with ids {0, 2},
+            // children 0 and 2.
             if (m_disableIDs)
             {
                 if (i < m_disableChildID.Length)
                 {
-                    _index = m_child.FindIndex(x => x.id == i);
+                    _index = m_child.FindIndex(x => x.id == m_disableChildID[i]);
                     if (_index != -1)
                     {
                         m_child[_index].obj.SetActive(true);
@@ -76,14 +76,14 @@ public class DetachChildStatus : MonoBehaviour
     private void OnDisable()
     {
         int _index = -1;
-        // Mirrors OnEnable with the same index rule.
+        // Mirrors OnEnable with the same id rule.
         for (int i = 0; i < m_child.Count; i++)
         {
             if (m_disableIDs)
             {
                 if (i < m_disableChildID.Length)
                 {
-                    _index = m_child.FindIndex(x => x.id == i);
+                    _index = m_child.FindIndex(x => x.id == m_disableChildID[i]);
                     if (_index != -1)
                     {
                         Debug.Log(m_child[_index].obj.name + " - Dectivated");

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class MarkerInfo
+{
+    public string MarkerName;
+    public MarkerType MarkerType;
+}

@@ -1,0 +1,7 @@
+public enum MarkerType
+{
+    AUGMENTATION,
+    GALLERY,
+    VIDEO,
+    SHOP
+}
