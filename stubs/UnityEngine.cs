@@ -372,6 +372,11 @@ namespace UnityEngine
         }
         internal static void StartRoutine(MonoBehaviour owner, IEnumerator body)
         {
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+                return;
+            }
             Routine routine = new Routine { Owner = owner, Body = body };
             s_routines.Add(routine);
             Step(routine);
