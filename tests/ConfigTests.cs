@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -61,21 +60,13 @@ public class ConfigTests : IDisposable
     private ConfigDownloader Run(string deployPath = "config.json", bool debug = false)
     {
         ConfigDownloader downloader = null;
-        Engine.AddScene("Start", () => { });
+        Engine.AddScene("Home", () => { });
         Host.Load("Loading", () =>
         {
-            GameObject loading = new GameObject("Loading");
-            downloader = loading.AddComponent<ConfigDownloader>();
-            downloader.CustomizeLinks.Set("m_DeployUrl", m_server.Url + deployPath).Set("m_DebugUrl", m_server.Url + "config.json");
+            downloader = Program.BuildLoading(m_server.Url + deployPath, m_server.Url + "config.json", m_style, () => m_errors++);
             downloader.IsDebug = debug;
-            downloader.DestinationPath = "config";
-            downloader.OnConnectionError = new UnityEvent();
-            downloader.OnConnectionError.AddListener(() => m_errors++);
-            ConfigJSONReader reader = loading.AddComponent<ConfigJSONReader>();
-            reader.CustomizeScriptable = m_style;
-            reader.StartingScene = "Start";
         });
-        Engine.RunUntil(() => m_errors > 0 || SceneManager.GetActiveScene().name == "Start", 3000);
+        Engine.RunUntil(() => m_errors > 0 || SceneManager.GetActiveScene().name == "Home", 3000);
         Engine.RunUntil(() => false, 20);
         return downloader;
     }
@@ -84,7 +75,7 @@ public class ConfigTests : IDisposable
     public void FirstRunDownloadsAndAppliesTheConfig()
     {
         Run();
-        Assert.Equal("Start", SceneManager.GetActiveScene().name);
+        Assert.Equal("Home", SceneManager.GetActiveScene().name);
         Assert.Equal((0, 1), (m_errors, m_loaded));
         Assert.Equal(new Color(1, 0, 0), m_style.TextColor);
         Assert.Equal(new Color(0, 1, 0, 128 / 255f), m_style.TextColorAlt);
@@ -111,7 +102,7 @@ public class ConfigTests : IDisposable
         Serve("background.png", File.ReadAllBytes("logo.png"), 1);
         Serve("logo-new.png", File.ReadAllBytes("background.png"), -1);
         Run();
-        Assert.Equal("Start", SceneManager.GetActiveScene().name);
+        Assert.Equal("Home", SceneManager.GetActiveScene().name);
         Assert.NotEqual(firstRun[0], File.GetLastWriteTimeUtc(Saved("config/config.json")));
         Assert.Equal(new[] { "background.png" }, FilesIn("images-ui/00"));
         Assert.Equal(4f, ConfigImageHolder.getInstance().bkgSprite.rect.width);
@@ -123,7 +114,7 @@ public class ConfigTests : IDisposable
     public void DebugUsesTheDebugUrl()
     {
         Run("missing.json", true);
-        Assert.Equal("Start", SceneManager.GetActiveScene().name);
+        Assert.Equal("Home", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
