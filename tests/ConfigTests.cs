@@ -91,9 +91,10 @@ public class ConfigTests : IDisposable
     }
 
     [Fact]
-    public void CachedFilesAreReusedUntilTheServerHasNewerOnes()
+    public void CachedFilesAreReusedUntilTheServerHasNewerOnesAndDebugUsesTheDebugUrl()
     {
-        Run();
+        Run("missing.json", true);
+        Assert.Equal("Home", SceneManager.GetActiveScene().name);
         DateTime[] firstRun = WriteTimes();
         Run();
         Assert.Equal(firstRun, WriteTimes());
@@ -108,13 +109,6 @@ public class ConfigTests : IDisposable
         Assert.Equal(4f, ConfigImageHolder.getInstance().bkgSprite.rect.width);
         Assert.Equal(new[] { "logo-new.png" }, FilesIn("images-ui/01"));
         Assert.Equal(3, m_loaded);
-    }
-
-    [Fact]
-    public void DebugUsesTheDebugUrl()
-    {
-        Run("missing.json", true);
-        Assert.Equal("Home", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
