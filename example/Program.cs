@@ -42,7 +42,11 @@ public static class Program
         });
 
         SceneManager.LoadScene("Loading");
-        if (!Engine.RunUntil(() => failed || SceneManager.GetActiveScene().name == "Home") || failed)
+        bool home = Engine.RunUntil(() => failed || SceneManager.GetActiveScene().name == "Home");
+        // A connection error is only reported: a cached config can still bring up the home screen.
+        if (failed)
+            home = Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Home", 100);
+        if (!home)
         {
             Console.WriteLine("The home screen was not reached.");
             return 1;

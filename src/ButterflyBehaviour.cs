@@ -108,7 +108,9 @@ public class ButterflyBehaviour : MonoBehaviour
             // Each butterfly restarts from the parent's origin on reactivation.
             m_butterflies[i].transform.localPosition = new Vector3(0,0,0);
             m_butterflies[i].SetActive(true);
-            Debug.Log(m_butterflies[i].name + " - " + m_childAnimator[i].runtimeAnimatorController.name + " - " + m_butterflies[i].activeInHierarchy);
+            // m_childAnimator skips butterflies without an animator, so it can't be indexed by i.
+            Animator _animator = m_butterflies[i].GetComponentInChildren<Animator>();
+            Debug.Log(m_butterflies[i].name + " - " + (_animator != null ? _animator.runtimeAnimatorController.name : "no animator") + " - " + m_butterflies[i].activeInHierarchy);
 
             counter++;
             yield return new WaitForSeconds(0.5f);

@@ -84,13 +84,17 @@ public class ConfigDownloader : MonoBehaviour
     {
         if (m_isDownloading && m_fullDestinationPath != null)
         {
-            if (m_downloadProgress != 1)
+            if (m_downloadProgress != 100)
             {
                 File.Delete(Path.Combine(m_fullDestinationPath, FileName));
             }
         }
-        webClient.DownloadFileCompleted -= OnDownloadCompleted;
-        webClient.DownloadProgressChanged -= OnDownloadProgress;
+        // Start never ran on a duplicate destroyed in Awake.
+        if (webClient != null)
+        {
+            webClient.DownloadFileCompleted -= OnDownloadCompleted;
+            webClient.DownloadProgressChanged -= OnDownloadProgress;
+        }
     }
     /// <summary>
     /// Reuses the cached config when its local write time is at or after the server's
@@ -105,10 +109,25 @@ public class ConfigDownloader : MonoBehaviour
 
         forceDownload = false;
         HttpWebRequest assetFile = (HttpWebRequest)HttpWebRequest.Create(url);
-        HttpWebResponse assetFileResponse = (HttpWebResponse)assetFile.GetResponse();
+        HttpWebResponse assetFileResponse = null;
+        try
+        {
+            assetFileResponse = (HttpWebResponse)assetFile.GetResponse();
+        }
+        catch (WebException e)
+        {
+            // Unreachable or an error status: reported, and the cached config, if any, is loaded.
+            Debug.LogWarning(e.Message);
+            if (OnConnectionError != null)
+                OnConnectionError.Invoke();
+        }
         Debug.Log(fullPath);
 
-        if (File.Exists(fullPath))
+        if (assetFileResponse == null)
+        {
+            forceDownload = false;
+        }
+        else if (File.Exists(fullPath))
         {
             forceDownload = File.GetLastWriteTime(fullPath) >= assetFileResponse.LastModified ? false : true;
         }
@@ -118,7 +137,8 @@ public class ConfigDownloader : MonoBehaviour
         }
 
         // The header-only response is closed before the real download opens a new connection.
-        assetFileResponse.Close();
+        if (assetFileResponse != null)
+            assetFileResponse.Close();
         assetFile.Abort();
         
         if (forceDownload)

@@ -126,11 +126,20 @@ public class ConfigJSONReader : MonoBehaviour
                 if (offlineFile.Trim() == onlineFile.Trim())
                 {
                     HttpWebRequest asset = (HttpWebRequest)HttpWebRequest.Create(url);
-                    HttpWebResponse assetResponse = (HttpWebResponse)asset.GetResponse();
+                    HttpWebResponse assetResponse = null;
+                    try
+                    {
+                        assetResponse = (HttpWebResponse)asset.GetResponse();
+                    }
+                    catch (WebException e)
+                    {
+                        // Unreachable or an error status: the cached copy is kept, as the config's is.
+                        Debug.LogWarning(e.Message);
+                    }
 
                     DateTime lastWriteTime = File.GetLastWriteTime(Path.Combine(_fullDestinationPath, offlineFile));
 
-                    DateTime assetLastModified = assetResponse.LastModified;
+                    DateTime assetLastModified = assetResponse != null ? assetResponse.LastModified : DateTime.MinValue;
 
                     if (lastWriteTime >= assetLastModified)
                     {
@@ -144,7 +153,8 @@ public class ConfigJSONReader : MonoBehaviour
                         forceDownload = true;
                     }
 
-                    assetResponse.Close();
+                    if (assetResponse != null)
+                        assetResponse.Close();
                     asset.Abort();
                 }
                 else
@@ -171,7 +181,8 @@ public class ConfigJSONReader : MonoBehaviour
             if(forceDownload)
             {
                 WWW www = new WWW(url);
-                // While set, OnDestroy removes m_currentFullPath.
+                m_currentFullPath = Path.Combine(_fullDestinationPath, Path.GetFileName(url));
+                // While set, OnDestroy removes m_currentFullPath, the download's target file.
                 m_inDownload = true;
 
                 yield return www;

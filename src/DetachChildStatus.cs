@@ -37,7 +37,8 @@ public class DetachChildStatus : MonoBehaviour
             Debug.LogWarning("[DetachChildStatus] ID en/disable checked, but no ids founded.");
             return;
         }
-        Debug.Log(m_disableIDs + " - " + m_disableChildID[0]);
+        if (m_disableIDs)
+            Debug.Log(m_disableIDs + " - " + m_disableChildID[0]);
         
     }
     /// <summary>

@@ -132,6 +132,16 @@ public class ConfigTests : IDisposable
     }
 
     [Fact]
+    public void AServerErrorIsReportedAndTheCachedFilesStartTheApp()
+    {
+        Run();
+        m_server.Answers = 0;
+        Run();
+        Assert.Equal("Home", SceneManager.GetActiveScene().name);
+        Assert.Equal((1, 2), (m_errors, m_loaded));
+    }
+
+    [Fact]
     public void ReloadPageRunsTheCheckAgainWithANewDownloader()
     {
         m_server.Files.Remove("logo.png");

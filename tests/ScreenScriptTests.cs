@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,11 +17,13 @@ public class ScreenScriptTests
         {
             root = new GameObject("Butterflies");
             root.AddComponent<Animator>();
-            for (int i = 0; i < 4; i++)
+            // The last two have no animator.
+            for (int i = 0; i < 6; i++)
             {
                 GameObject butterfly = new GameObject("Butterfly" + i);
                 butterfly.transform.SetParent(root.transform);
-                butterfly.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Flap" };
+                if (i < 4)
+                    butterfly.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Flap" };
                 butterfly.SetActive(false);
                 butterflies.Add(butterfly);
             }
@@ -30,14 +34,14 @@ public class ScreenScriptTests
         root.SendMessage("EndJumpingAnimation");
         Assert.True(root.GetComponent<Animator>().GetBool("Fly"));
         List<double> shownAt = new List<double>();
-        for (int frame = 0; frame < 80; frame++)
+        for (int frame = 0; frame < 120; frame++)
         {
             while (shownAt.Count < butterflies.Count(b => b.activeSelf))
                 shownAt.Add(Engine.Time - start);
             Engine.Frame();
         }
-        Assert.Equal(new[] { 0, 0.5, 3, 3.5 }, shownAt);
-        Assert.All(butterflies, b => Assert.InRange(b.GetComponent<Animator>().speed, 0.5f, 1f));
+        Assert.Equal(new[] { 0, 0.5, 3, 3.5, 6, 6.5 }, shownAt);
+        Assert.All(butterflies.Take(4), b => Assert.InRange(b.GetComponent<Animator>().speed, 0.5f, 1f));
 
         root.GetComponent<ButterflyBehaviour>().enabled = false;
         Assert.False(root.GetComponent<Animator>().GetBool("Fly"));
@@ -48,6 +52,9 @@ public class ScreenScriptTests
     {
         List<GameObject> children = new List<GameObject>();
         DetachChildStatus status = null;
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
         Host.Load("Detach", () =>
         {
             GameObject root = new GameObject("Root");
@@ -56,8 +63,11 @@ public class ScreenScriptTests
                 children.Add(new GameObject("Child" + i));
                 children[i].transform.SetParent(root.transform);
             }
-            status = root.AddComponent<DetachChildStatus>().Set("m_disableIDs", byIds).Set("m_disableChildID", new[] { 0, 2 });
+            // Without ids the array stays null, as in the inspector's default state.
+            status = root.AddComponent<DetachChildStatus>().Set("m_disableIDs", byIds).Set("m_disableChildID", byIds ? new[] { 0, 2 } : null);
         });
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
         status.enabled = false;
         string[] switchedOff = children.Where(c => !c.activeSelf).Select(c => c.name).ToArray();
         status.enabled = true;
