@@ -99,7 +99,6 @@ public class ButterflyBehaviour : MonoBehaviour
         WaitForSeconds delay = new WaitForSeconds(_delay);
 
         int counter = 0;
-        Vector3 pos = new Vector3(0,0,0);
 
         for (int i = 0; i < m_butterflies.Count; i++)
         {

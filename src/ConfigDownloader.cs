@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -144,8 +143,6 @@ public class ConfigDownloader : MonoBehaviour
         if (forceDownload)
         {
             Debug.Log("Download Config");
-
-            MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
 
             webClient.DownloadFileAsync(new Uri(url), fullPath);
             Debug.Log("Downloading from url: " + url);
