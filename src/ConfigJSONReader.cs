@@ -36,10 +36,10 @@ public class ConfigJSONReader : MonoBehaviour
     public CustomizeScriptable CustomizeScriptable;
     public string StartingScene;
 
-    private ConfigJsonData m_conifgJsonData;
+    private ConfigJsonData m_configJsonData;
     private bool m_inDownload = false;
     private string m_currentFullPath;
-    private bool m_gettingErros = false;
+    private bool m_gettingErrors = false;
     private void Awake()
     {
         Debug.Log("KEK");
@@ -55,9 +55,9 @@ public class ConfigJSONReader : MonoBehaviour
     }
     private void OnJsonLoaded(string data)
     {
-        m_conifgJsonData = null;
+        m_configJsonData = null;
         JSONObject jsonRaw = new JSONObject(data);
-        m_conifgJsonData = JsonUtility.FromJson<ConfigJsonData>(jsonRaw.ToString());
+        m_configJsonData = JsonUtility.FromJson<ConfigJsonData>(jsonRaw.ToString());
         // Without a CustomizeScriptable, no style is applied and StartingScene is never loaded.
         if (this.CustomizeScriptable != null)
         {
@@ -66,11 +66,11 @@ public class ConfigJSONReader : MonoBehaviour
     }
     private IEnumerator SetupConfiguration()
     {
-        CustomizeScriptable.TextColor = ConvertColorFromString(m_conifgJsonData.textColor);
-        CustomizeScriptable.TextColorAlt = ConvertColorFromString(m_conifgJsonData.textColorAlt);
-        CustomizeScriptable.ButtonColor = ConvertColorFromString(m_conifgJsonData.buttonColor);
-        CustomizeScriptable.ButtonColorAlt = ConvertColorFromString(m_conifgJsonData.buttonColorAlt);
-        CustomizeScriptable.Background = ConvertColorFromString(m_conifgJsonData.backgroundColor);
+        CustomizeScriptable.TextColor = ConvertColorFromString(m_configJsonData.textColor);
+        CustomizeScriptable.TextColorAlt = ConvertColorFromString(m_configJsonData.textColorAlt);
+        CustomizeScriptable.ButtonColor = ConvertColorFromString(m_configJsonData.buttonColor);
+        CustomizeScriptable.ButtonColorAlt = ConvertColorFromString(m_configJsonData.buttonColorAlt);
+        CustomizeScriptable.Background = ConvertColorFromString(m_configJsonData.backgroundColor);
 
         // Markers are rebuilt from scratch so a reload doesn't accumulate duplicates.
         if (this.CustomizeScriptable.Markers == null)
@@ -81,7 +81,7 @@ public class ConfigJSONReader : MonoBehaviour
         {
             CustomizeScriptable.Markers.Clear();
         }
-        foreach (var item in m_conifgJsonData.markerInfo)
+        foreach (var item in m_configJsonData.markerInfo)
         {
             CustomizeScriptable.Markers.Add(new MarkerInfo { MarkerName = item.name, MarkerType = ConvertMarkerTypeFromString(item.type) });
         }
@@ -91,7 +91,7 @@ public class ConfigJSONReader : MonoBehaviour
         for (int i = 0; i < 2;i++)
         {
             string _fullDestinationPath = Path.Combine(Application.persistentDataPath, "images-ui/0" + i);
-            string url = i == 0 ? m_conifgJsonData.backgroundURL.Trim() : m_conifgJsonData.logoURL.Trim();
+            string url = i == 0 ? m_configJsonData.backgroundURL.Trim() : m_configJsonData.logoURL.Trim();
             bool forceDownload = false ;
             // An empty URL skips that image and leaves the holder's sprite as it was.
             if (url == null || url == string.Empty)
@@ -196,7 +196,7 @@ public class ConfigJSONReader : MonoBehaviour
                 {
                     Debug.Log("Error: " + www.error);
                     Directory.Delete(_fullDestinationPath);
-                    m_gettingErros = true;
+                    m_gettingErrors = true;
                 }
             }
             // The image is loaded from disk even without a download, so the cached copy is used. A
@@ -212,7 +212,7 @@ public class ConfigJSONReader : MonoBehaviour
 
         // The starting scene loads only if no image download failed; otherwise the
         // connection-error handlers run.
-        if (m_gettingErros == false)
+        if (m_gettingErrors == false)
         {
             Debug.Log("END!");
             SceneManager.LoadSceneAsync(StartingScene);
